@@ -68,11 +68,10 @@ namespace DeleteRules
         {
             try
             {
-                // Get the type of Inventor and try to create a new instance.
-                Type inventorAppType = Type.GetTypeFromProgID("Inventor.Application");
-                // This starts a new Inventor process. Any failure here is reported as false rather
-                // than thrown, and the getter above turns that false into an exception.
-                inventorApp = (Inventor.Application)Activator.CreateInstance(inventorAppType);
+                // Create a new instance of Inventor through its ProgID. This starts a new Inventor
+                // process. Any failure here is reported as false rather than thrown, and the getter
+                // above turns that false into an exception.
+                inventorApp = (Inventor.Application)Microsoft.VisualBasic.Interaction.CreateObject("Inventor.Application");
 
                 // Always set Inventor Visible, the application must not have every
                 // document open not visible. Can't currently be done in an iLogic rule.

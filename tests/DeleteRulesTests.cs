@@ -54,5 +54,38 @@ namespace DeleteRules.Tests
                 Assert.DoesNotContain("Inventor instance", output);
             }
         }
+
+        /*
+         * The named rules go from the asked-for types in the folder and its sub-folders; other
+         * types and OldVersions folders stay as they were.
+         */
+        [Fact]
+        public void RulesAreDeletedFromMatchingFiles()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            string missing = dir + "-missing";
+            Directory.CreateDirectory(Path.Combine(dir, "sub"));
+            Directory.CreateDirectory(Path.Combine(dir, "OldVersions"));
+            string part = Path.Combine(dir, "part.ipt");
+            string assembly = Path.Combine(dir, "sub", "assembly.iam");
+            string drawing = Path.Combine(dir, "drawing.idw");
+            string oldPart = Path.Combine(dir, "OldVersions", "part.ipt");
+            File.WriteAllLines(part, new[] { "R1", "Keep", "R2" });
+            File.WriteAllLines(assembly, new[] { "R1", "Keep" });
+            File.WriteAllLines(drawing, new[] { "R1" });
+            File.WriteAllLines(oldPart, new[] { "R1" });
+
+            string output = run("-t", "ipt", "-t", "iam", "-r", "R1", "-r", "R2", dir, missing);
+
+            Assert.Equal(new[] { "Keep" }, File.ReadAllLines(part));
+            Assert.Equal(new[] { "Keep" }, File.ReadAllLines(assembly));
+            Assert.Equal(new[] { "R1" }, File.ReadAllLines(drawing));
+            Assert.Equal(new[] { "R1" }, File.ReadAllLines(oldPart));
+            Assert.Contains("Invalid path. Ignoring: " + missing, output);
+            Assert.Contains("Inventor instantiated.", output);
+            Assert.Contains("Deleting rule:'R1' from file:'" + part + "'", output);
+            Assert.Contains("Deleting rule:'R1' from file:'" + assembly + "'", output);
+            Directory.Delete(dir, true);
+        }
     }
 }
