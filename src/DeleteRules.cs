@@ -106,7 +106,7 @@ namespace DeleteRules
             {
                 // This attaches to an Inventor already registered as running. It throws when none
                 // is registered, and that falls through to launching a new copy.
-                inventorApp = (Inventor.Application)System.Runtime.InteropServices.Marshal.GetActiveObject("Inventor.Application");
+                inventorApp = (Inventor.Application)Marshal.GetActiveObject("Inventor.Application");
             }
             catch
             {
