@@ -25,8 +25,7 @@ namespace DeleteRules
                 else
                     return inventorApp;
             }
-            // The setter is never called by the code shown. Inventor is obtained only through the
-            // getter.
+            // The setter is never called. Inventor is obtained only through the getter.
             set { app = value; }
         }
         private Inventor.Application inventorApp = null;
